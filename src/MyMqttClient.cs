@@ -106,11 +106,11 @@ namespace RemoteTool
             }
             catch (Exception)
             {
-                nTimeOut = 0;
+                m_bWaitReply = false;
+                return "";
             }
             if (nTimeOut <= 0)
             {
-                m_bWaitReply = false;
                 return "";
             }
             m_nReplyEvent.WaitOne(nTimeOut);
