@@ -79,16 +79,8 @@ namespace RemoteTool
                 {
                     return "";
                 }
-                DESCryptoServiceProvider DES = new DESCryptoServiceProvider();
-                DES.Key = Encoding.UTF8.GetBytes(m_strEncryptKey);
-                DES.IV = DES.Key;
-                MemoryStream msPwd = new MemoryStream();
-
-                CryptoStream css = new CryptoStream(msPwd, DES.CreateEncryptor(), CryptoStreamMode.Write);
                 byte[] bPwd = Encoding.Unicode.GetBytes(strVal);
-                css.Write(bPwd, 0, bPwd.Length);
-                css.FlushFinalBlock();
-                return Convert.ToBase64String(msPwd.ToArray());
+                return Convert.ToBase64String(ProtectedData.Protect(bPwd, Encoding.UTF8.GetBytes(m_strEncryptKey), DataProtectionScope.CurrentUser));
             }
             catch (Exception)
             {
@@ -105,16 +97,8 @@ namespace RemoteTool
                 {
                     return "";
                 }
-                DESCryptoServiceProvider DES = new DESCryptoServiceProvider();
-                DES.Key = Encoding.UTF8.GetBytes(m_strEncryptKey);
-                DES.IV = DES.Key;
-                MemoryStream msPwd = new MemoryStream();
-
-                CryptoStream css = new CryptoStream(msPwd, DES.CreateDecryptor(), CryptoStreamMode.Write);
                 byte[] bPwd = Convert.FromBase64String(strVal);
-                css.Write(bPwd, 0, bPwd.Length);
-                css.FlushFinalBlock();
-                return Encoding.Unicode.GetString(msPwd.ToArray());
+                return Encoding.Unicode.GetString(ProtectedData.Unprotect(bPwd, Encoding.UTF8.GetBytes(m_strEncryptKey), DataProtectionScope.CurrentUser));
             }
             catch (Exception)
             {

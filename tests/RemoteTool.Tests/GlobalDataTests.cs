@@ -1,4 +1,6 @@
 using System;
+using System.Security.Cryptography;
+using System.Text;
 using Newtonsoft.Json.Linq;
 using RemoteTool;
 using Xunit;
@@ -51,6 +53,7 @@ namespace RemoteTool.Tests
             Assert.Equal("demo", saved.GetString("username"));
             Assert.NotEqual("", saved.GetString("password"));
             Assert.DoesNotContain("secret", saved.GetString("password"));
+            Assert.NotEqual("secret", DecryptWithKey(saved.GetString("password"), "CHANGEME"));
 
             GlobalData.m_strPassword = "";
             Assert.True(GlobalData.Init());
@@ -60,6 +63,21 @@ namespace RemoteTool.Tests
             saved.LoadIniData(TestData.m_strConfigFile);
             Assert.Equal("", saved.GetString("password"));
             Assert.Equal("0", saved.GetString("recordpw"));
+        }
+
+        private static string DecryptWithKey(string strVal, string strKey)
+        {
+            DES des = DES.Create();
+            des.Key = des.IV = Encoding.UTF8.GetBytes(strKey);
+            byte[] bVal = Convert.FromBase64String(strVal);
+            try
+            {
+                return Encoding.Unicode.GetString(des.CreateDecryptor().TransformFinalBlock(bVal, 0, bVal.Length));
+            }
+            catch (CryptographicException)
+            {
+                return "";
+            }
         }
 
         [Fact]
