@@ -25,7 +25,7 @@ namespace RemoteTool
 
         private void OnFormLoad(object sender, EventArgs e)
         {
-            GlobalData.m_nFrmDevice = this;
+            GlobalData.m_frmDevice = this;
             RefreshDeviceList();
         }
 
@@ -102,7 +102,7 @@ namespace RemoteTool
                 return;
             }
             GlobalData.m_bTransmit = true;
-            GlobalData.m_nHeartTimer.Start();
+            GlobalData.m_heartTimer.Start();
             m_labelStatus.Text = string.Format(GlobalData.m_langData.GetString("24"), device.devicenum, GlobalData.m_tcpServer.m_nPort);
             m_btnStart.Enabled = false;
             m_btnStop.Enabled = true;
@@ -111,7 +111,7 @@ namespace RemoteTool
         private void StopTransmit()
         {
             GlobalData.m_bTransmit = false;
-            GlobalData.m_nHeartTimer.Stop();
+            GlobalData.m_heartTimer.Stop();
             GlobalData.m_mqttTransmit.Close();
             m_labelStatus.Text = GlobalData.m_langData.GetString("25");
             m_btnStart.Enabled = true;
@@ -129,7 +129,7 @@ namespace RemoteTool
             {
                 StopTransmit();
             }
-            GlobalData.m_nFrmDevice = null;
+            GlobalData.m_frmDevice = null;
         }
 
         public void TranstateError()

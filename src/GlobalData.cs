@@ -41,10 +41,10 @@ namespace RemoteTool
         public static bool m_bDebug = false;
         public static string m_strDebugFile = "";
 
-        public static System.Timers.Timer m_nHeartTimer = new System.Timers.Timer(20000);
-        private static Object m_nSentLock = new Object();
+        public static System.Timers.Timer m_heartTimer = new System.Timers.Timer(20000);
+        private static Object m_sentLock = new Object();
         private static bool m_bPlcReceive = false;
-        public static FrmDevice m_nFrmDevice = null;
+        public static FrmDevice m_frmDevice = null;
         private static byte[] m_bHeartBuffer = new byte[0];
 
         public static bool Init()
@@ -60,7 +60,7 @@ namespace RemoteTool
             string strVal = m_cfgData.GetString("mrttport");
             m_mqttTransmit.m_nPort = int.Parse(strVal);
             m_mqttTransmit.OnReceive += OnTransmitReceive;
-            m_nHeartTimer.Elapsed += OnHeartTimer;
+            m_heartTimer.Elapsed += OnHeartTimer;
             return true;
         }
 
@@ -412,7 +412,7 @@ namespace RemoteTool
             {
                 return;
             }
-            lock (m_nSentLock)
+            lock (m_sentLock)
             {
                 m_bPlcReceive = true;
                 JArray hexArray = new JArray();
@@ -437,9 +437,9 @@ namespace RemoteTool
             JToken jResult = CheckMqttResponse(strMsg, false, true);
             if (jResult == null)
             {
-                if(m_nFrmDevice != null)
+                if(m_frmDevice != null)
                 {
-                    m_nFrmDevice.TranstateError();
+                    m_frmDevice.TranstateError();
                 }
                 return;
             }
@@ -512,16 +512,16 @@ namespace RemoteTool
             {
                 return;
             }
-            lock (m_nSentLock)
+            lock (m_sentLock)
             {
                 if(!m_bPlcReceive)
                 {
                     int nRet = SentHeart(3000);
                     if(nRet == 2)
                     {
-                        if (m_nFrmDevice != null)
+                        if (m_frmDevice != null)
                         {
-                            m_nFrmDevice.TranstateError();
+                            m_frmDevice.TranstateError();
                         }
                     }
                 }

@@ -22,10 +22,10 @@ namespace RemoteTool
         private TcpClient m_client = null;
         private NetworkStream m_stream = null;
         private string m_strPubTopic = "";
-        private Timer m_nPingTimer = null;
-        private Object m_nWriteLock = new Object();
-        private Object m_nReplyLock = new Object();
-        private ManualResetEvent m_nReplyEvent = new ManualResetEvent(false);
+        private Timer m_pingTimer = null;
+        private Object m_writeLock = new Object();
+        private Object m_replyLock = new Object();
+        private ManualResetEvent m_replyEvent = new ManualResetEvent(false);
         private bool m_bWaitReply = false;
         private string m_strReply = "";
 
@@ -78,7 +78,7 @@ namespace RemoteTool
             Thread thread = new Thread(ReceiveThread);
             thread.IsBackground = true;
             thread.Start(m_stream);
-            m_nPingTimer = new Timer(OnPingTimer, null, m_nKeepAlive * 500, m_nKeepAlive * 500);
+            m_pingTimer = new Timer(OnPingTimer, null, m_nKeepAlive * 500, m_nKeepAlive * 500);
             return true;
         }
 
@@ -90,11 +90,11 @@ namespace RemoteTool
         {
             if (nTimeOut > 0)
             {
-                lock (m_nReplyLock)
+                lock (m_replyLock)
                 {
                     m_strReply = "";
                     m_bWaitReply = true;
-                    m_nReplyEvent.Reset();
+                    m_replyEvent.Reset();
                 }
             }
             try
@@ -113,8 +113,8 @@ namespace RemoteTool
             {
                 return "";
             }
-            m_nReplyEvent.WaitOne(nTimeOut);
-            lock (m_nReplyLock)
+            m_replyEvent.WaitOne(nTimeOut);
+            lock (m_replyLock)
             {
                 m_bWaitReply = false;
                 return m_strReply;
@@ -123,10 +123,10 @@ namespace RemoteTool
 
         public void Close()
         {
-            if (m_nPingTimer != null)
+            if (m_pingTimer != null)
             {
-                m_nPingTimer.Dispose();
-                m_nPingTimer = null;
+                m_pingTimer.Dispose();
+                m_pingTimer = null;
             }
             if (m_client == null)
             {
@@ -170,13 +170,13 @@ namespace RemoteTool
                     }
                     int nStart = 2 + ((bBody[0] << 8) | bBody[1]);
                     string strMsg = Encoding.UTF8.GetString(bBody, nStart, bBody.Length - nStart);
-                    lock (m_nReplyLock)
+                    lock (m_replyLock)
                     {
                         if (m_bWaitReply)
                         {
                             m_strReply = strMsg;
                             m_bWaitReply = false;
-                            m_nReplyEvent.Set();
+                            m_replyEvent.Set();
                             continue;
                         }
                     }
@@ -207,7 +207,7 @@ namespace RemoteTool
                 bPacket.Add(bVal);
             } while (nLength > 0);
             bPacket.AddRange(bBody);
-            lock (m_nWriteLock)
+            lock (m_writeLock)
             {
                 m_stream.Write(bPacket.ToArray(), 0, bPacket.Count);
             }

@@ -18,7 +18,7 @@ namespace RemoteTool
 
         private TcpListener m_listener = null;
         private TcpClient m_client = null;
-        private Object m_nClientLock = new Object();
+        private Object m_clientLock = new Object();
 
         public bool Run()
         {
@@ -45,7 +45,7 @@ namespace RemoteTool
                 m_listener.Stop();
                 m_listener = null;
             }
-            lock (m_nClientLock)
+            lock (m_clientLock)
             {
                 if (m_client != null)
                 {
@@ -57,7 +57,7 @@ namespace RemoteTool
 
         public void SentToPLC(byte[] bBuffer, int nSize)
         {
-            lock (m_nClientLock)
+            lock (m_clientLock)
             {
                 if (m_client == null)
                 {
@@ -81,7 +81,7 @@ namespace RemoteTool
                 while (true)
                 {
                     TcpClient client = listener.AcceptTcpClient();
-                    lock (m_nClientLock)
+                    lock (m_clientLock)
                     {
                         if (m_client != null)
                         {
@@ -118,7 +118,7 @@ namespace RemoteTool
             catch (Exception)
             {
             }
-            lock (m_nClientLock)
+            lock (m_clientLock)
             {
                 if (m_client == client)
                 {

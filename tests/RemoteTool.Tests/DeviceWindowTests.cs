@@ -33,7 +33,7 @@ namespace RemoteTool.Tests
                 TestData.Field<Button>(frm, "m_btnFind").PerformClick();
                 Assert.Equal(2, list.Items.Count);
                 frm.Close();
-                Assert.Null(GlobalData.m_nFrmDevice);
+                Assert.Null(GlobalData.m_frmDevice);
             }
         }
 
