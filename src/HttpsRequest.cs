@@ -29,29 +29,29 @@ namespace RemoteTool
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                 //创建httpWebRequest请求
-                HttpWebRequest HttpWebRequest = (HttpWebRequest)WebRequest.Create(strUrl);
-                HttpWebRequest.Method = "POST";
-                HttpWebRequest.ContentType = "application/json";
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(strUrl);
+                httpWebRequest.Method = "POST";
+                httpWebRequest.ContentType = "application/json";
                 // 20000 ms is 20 seconds, covering both getting the request stream and waiting for
                 // the response.
-                HttpWebRequest.Timeout = 20000;
-                HttpWebRequest.Accept = "*/*";
-                HttpWebRequest.KeepAlive = true;
+                httpWebRequest.Timeout = 20000;
+                httpWebRequest.Accept = "*/*";
+                httpWebRequest.KeepAlive = true;
 
                 byte[] postBytes = Encoding.UTF8.GetBytes(strJson);
                 // This must be the UTF-8 byte count, not the character count ("é" is 1 character
                 // but 2 bytes), and it must be set before the request stream is opened.
-                HttpWebRequest.ContentLength = postBytes.Length;
+                httpWebRequest.ContentLength = postBytes.Length;
 
-                using (Stream emailstream = HttpWebRequest.GetRequestStream())
+                using (Stream requestStream = httpWebRequest.GetRequestStream())
                 {
-                    emailstream.Write(postBytes, 0, postBytes.Length);
-                    emailstream.Close();
+                    requestStream.Write(postBytes, 0, postBytes.Length);
+                    requestStream.Close();
                 }
 
                 // A 4xx or 5xx status throws a WebException here, so the catch below turns it into
                 // "".
-                using (StreamReader sr = new StreamReader(HttpWebRequest.GetResponse().GetResponseStream(), Encoding.UTF8))
+                using (StreamReader sr = new StreamReader(httpWebRequest.GetResponse().GetResponseStream(), Encoding.UTF8))
                 {
                     strRetJsonString = sr.ReadToEnd();
                     sr.Close();
@@ -81,20 +81,20 @@ namespace RemoteTool
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                 //创建httpWebRequest请求
-                HttpWebRequest HttpWebRequest = (HttpWebRequest)WebRequest.Create(strUrl);
-                HttpWebRequest.Method = "GET";
-                HttpWebRequest.Timeout = 20000;
-                HttpWebRequest.Accept = "*/*";
-                HttpWebRequest.KeepAlive = true;
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(strUrl);
+                httpWebRequest.Method = "GET";
+                httpWebRequest.Timeout = 20000;
+                httpWebRequest.Accept = "*/*";
+                httpWebRequest.KeepAlive = true;
 
                 // The header is sent only when a value is given; null and "" both omit it.
                 if (!string.IsNullOrEmpty(strAuthorization))
                 {
-                    HttpWebRequest.Headers.Add("Authorization", strAuthorization);
+                    httpWebRequest.Headers.Add("Authorization", strAuthorization);
                 }
 
 
-                using (StreamReader sr = new StreamReader(HttpWebRequest.GetResponse().GetResponseStream(), Encoding.UTF8))
+                using (StreamReader sr = new StreamReader(httpWebRequest.GetResponse().GetResponseStream(), Encoding.UTF8))
                 {
                     strRetJsonString = sr.ReadToEnd();
                     sr.Close();
