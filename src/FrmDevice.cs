@@ -67,7 +67,7 @@ namespace RemoteTool
                 RefreshDeviceList();
                 return;
             }
-            DeviceInfo device = GlobalData.GetDeviceByName(strDevicenum);
+            DeviceInfo device = GlobalData.GetDeviceByNum(strDevicenum);
             if (device == null)
             {
                 ShowMessage("20");

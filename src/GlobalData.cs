@@ -260,7 +260,7 @@ namespace RemoteTool
             return CheckResponse(HttpsRequest.GetJson(strUrl, m_strKey), true, false);
         }
 
-        public static DeviceInfo GetDeviceByName(string devicenum)
+        public static DeviceInfo GetDeviceByNum(string devicenum)
         {
             JToken jResult = GetDevice(devicenum);
             if (jResult == null)
