@@ -57,8 +57,7 @@ namespace RemoteTool
             LoadCfgData();
             LoadLanguage();
             m_mqttTransmit.m_strIp = m_cfgData.GetString("mqttip", m_mqttTransmit.m_strIp);
-            string strVal = m_cfgData.GetString("mrttport");
-            m_mqttTransmit.m_nPort = int.Parse(strVal);
+            m_mqttTransmit.m_nPort = int.Parse(m_cfgData.GetString("mrttport"));
             m_mqttTransmit.OnReceive += OnTransmitReceive;
             m_heartTimer.Elapsed += OnHeartTimer;
             return true;
