@@ -56,7 +56,7 @@ namespace RemoteTool.Tests
                     TestData.Field<Button>(frm, "m_btnStart").PerformClick();
                     Assert.True(GlobalData.m_bTransmit);
 
-                    using (TcpClient plc = new TcpClient("127.0.0.1", 6000))
+                    using (TcpClient plc = new TcpClient("127.0.0.1", GlobalData.m_tcpServer.m_nPort))
                     {
                         NetworkStream stream = plc.GetStream();
                         stream.ReadTimeout = 5000;
